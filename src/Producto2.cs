@@ -293,6 +293,7 @@ public class Producto2 : MonoBehaviour
 			if(currentRespuesta!=-1){
 				
 					ContenidoRespuestasEncuestas.transform.GetChild(currentPregunta).gameObject.SetActive(false);
+					strPregutaEncuesta=encuestaArray[currentPregunta].tooltip;
 					currentPregunta++;
 					strRespuestasEncuesta=strRespuestasEncuesta+"&Encuesta"+currentPregunta+"="+strPregutaEncuesta+"&Valor"+currentPregunta+"="+(currentRespuesta+1);
 					currentRespuesta=-1;

@@ -16,7 +16,7 @@ using BigGustave;
 namespace UnityEngine
 {
 	// The scene and its frames: Start, Update of active objects, coroutines, then pending Destroys.
-	public static class Motor
+	internal static class Motor
 	{
 		public static List<GameObject> objetos = new List<GameObject>();
 		public static List<Coroutine> corrutinas = new List<Coroutine>();

@@ -73,14 +73,18 @@ public static class Escena
 			Motor.Cuadro();
 			Input.touches = new Touch[0];
 		}
-		else if (p.Length > 1 && !p[0].StartsWith("#") && p[1].Contains('='))
+		else if (p.Length > 1 && !p[0].StartsWith("#"))
 		{
+			var objeto = GameObject.Find(p[0]);
 			var campo = p[1].Split('=', 2);
-			var script = GameObject.Find(p[0]).GetComponent<MonoBehaviour>();
-			var f = script.GetType().GetField(campo[0]);
-			f.SetValue(script, Convert.ChangeType(campo[1], f.FieldType));
+			if (campo.Length == 1) objeto.SendMessage(p[1], p.Length > 2 ? p[2] : null);
+			else
+			{
+				var script = objeto.GetComponent<MonoBehaviour>();
+				var f = script.GetType().GetField(campo[0]);
+				f.SetValue(script, Convert.ChangeType(campo[1], f.FieldType));
+			}
 		}
-		else if (p.Length > 1 && !p[0].StartsWith("#")) GameObject.Find(p[0]).SendMessage(p[1], p.Length > 2 ? p[2] : null);
 		Correr();
 	}
 

@@ -112,14 +112,16 @@ public class Webcam2 : MonoBehaviour
 		p.hayOferta=und("field_item_oferta").Count>0;
 		// A won coupon is kept as premios/<coupon>.png until it is redeemed.
 		lista=und("field_item_premio");
-		if(lista.Count>0 && valor(lista[0],"premiado")=="1"){
-			WWW cupon=new WWW(urlArchivo(valor(lista[0],"filename")));
-			yield return cupon;
-			Directory.CreateDirectory(carpetaPremios);
-			File.WriteAllBytes(Path.Combine(carpetaPremios,valor(lista[0],"value")+".png"),cupon.bytes);
-			p.hayPremio=true;
-		}else if(lista.Count>0){
-			p.ofrecePremio=true;
+		if(lista.Count>0){
+			if(valor(lista[0],"premiado")=="1"){
+				WWW cupon=new WWW(urlArchivo(valor(lista[0],"filename")));
+				yield return cupon;
+				Directory.CreateDirectory(carpetaPremios);
+				File.WriteAllBytes(Path.Combine(carpetaPremios,valor(lista[0],"value")+".png"),cupon.bytes);
+				p.hayPremio=true;
+			}else{
+				p.ofrecePremio=true;
+			}
 		}
 		// Only the first product after the help plays its video by itself.
 		if(refMainAPlicacion.arrancaVideoPrimeraVez){

@@ -13,12 +13,15 @@ namespace Vuforia
 	{
 		public RenderTexture texCam;
 		List<ITrackerEventHandler> manejadores = new List<ITrackerEventHandler>();
+		string ruta;
+		Png foto;
 		public void RegisterTrackerEventHandler(ITrackerEventHandler h) { manejadores.Add(h); h.OnInitialized(); }
 		void Update()
 		{
 			if (!CameraDevice.Instance.activa) return;
-			var foto = Environment.GetEnvironmentVariable("CAMARA");
-			if (foto != null) texCam.Dibujar(Png.Open(File.ReadAllBytes(foto)));
+			var camara = Environment.GetEnvironmentVariable("CAMARA");
+			if (camara != null && camara != ruta) foto = Png.Open(File.ReadAllBytes(ruta = camara));
+			if (camara != null) texCam.Dibujar(foto);
 			foreach (var h in manejadores) h.OnTrackablesUpdated();
 		}
 	}

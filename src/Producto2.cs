@@ -297,14 +297,15 @@ public class Producto2 : MonoBehaviour
 					currentPregunta++;
 					strRespuestasEncuesta=strRespuestasEncuesta+"&Encuesta"+currentPregunta+"="+strPregutaEncuesta+"&Valor"+currentPregunta+"="+(currentRespuesta+1);
 					currentRespuesta=-1;
-					// After the last question, the collected string is uploaded once and the view
-					// returns to info.
+					// After the last question, the collected string is uploaded once, then cleared, and
+					// the view returns to info.
 					if(currentPregunta<encuestaArray.Length){
 						ContenidoRespuestasEncuestas.transform.GetChild(currentPregunta).gameObject.SetActive(true);
 					}else{
 						hayEncuesta=false;
 						modoProducto=estadoProducto.Informacion;
 						StartCoroutine(refWebcam.metodoSubirEncuentas(refWebcam.idImagen,strRespuestasEncuesta));
+						strRespuestasEncuesta=string.Empty;
 					    btnInfo.SendMessage("OnClick");
 						
 					}

@@ -148,6 +148,8 @@ public class Trabajos : IDisposable
 		Hacer("Splash mostrarEjemplo1", "Encuesta OnClick", "Producto currentRespuesta=1", "Producto currentRespuesta=0");
 		Assert.Contains("encuesta id=271&Encuesta1=¿Le gusta el aceite?&Valor1=2&Encuesta2=¿Lo compraría otra vez?&Valor2=1\n", salida.ToString());
 		Assert.True(Activo("ContenidoInfo") && !Activo("ContenidoEncuentas") && !Activo("Encuesta"));
+		Hacer("Splash mostrarEjemplo1", "Encuesta OnClick", "Producto currentRespuesta=0", "Producto currentRespuesta=0");
+		Assert.Equal("encuesta id=271&Encuesta1=¿Le gusta el aceite?&Valor1=1&Encuesta2=¿Lo compraría otra vez?&Valor2=1", salida.ToString().Split('\n').Last(l => l.StartsWith("encuesta ")));
 	}
 
 	[Fact]

@@ -545,8 +545,7 @@ public class Producto2 : MonoBehaviour
 		// of the frame, so iterating the children here stays valid.
 		premioArray = new GUIContent[0];
 		numPremios=0;
-		UIGrid grid =ContenidoGridBotones.transform.GetComponent<UIGrid>();
-		grid.repositionNow = true;				
+		ContenidoGridBotones.transform.GetComponent<UIGrid>().repositionNow = true;				
 		foreach (Transform child in ContenidoPremio.transform) {
             MonoBehaviour.Destroy(child.gameObject);
         }

@@ -66,8 +66,7 @@ public class TakePicture2 : MonoBehaviour, ITrackerEventHandler
 
         if (m_LogInfo)
         {
-            var cam = CameraDevice.Instance;
-            Image image = cam.GetCameraImage(m_PixelFormat);
+            Image image = CameraDevice.Instance.GetCameraImage(m_PixelFormat);
 
             if (image == null)
             {
